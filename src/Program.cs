@@ -63,13 +63,12 @@ namespace DATA_Sender
 
             Console.WriteLine("FInal Byte Array is: " + string.Join(" ", byteString_array));
 
-            Console.WriteLine("IP Address" + IPA, "Port" + PortN.ToString());
+            Console.WriteLine("IP Address" + IPA + "Port" + PortN.ToString());
 
-            // The connection is opened outside the try, so a refused connection is not caught and
-            // the start command is never sent.
-            TcpClient test = new TcpClient(IPA, PortN);
+            TcpClient test = null;
             try
             {
+                test = new TcpClient(IPA, PortN);
                 stream = test.GetStream();
 
                 Console.WriteLine("Sent");
@@ -97,8 +96,8 @@ namespace DATA_Sender
             finally
             {
                 // Close the TcpClient
-                stream.Close();
-                test.Close();
+                stream?.Close();
+                test?.Close();
 
                 // Start command
                 SendTCPstartcommand(ip, pot);

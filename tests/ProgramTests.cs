@@ -96,5 +96,18 @@ namespace DATA_Sender.Tests
             listener.Stop();
         }
 
+        [Fact]
+        public void RefusedConnectionStillTriesStartCommand()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            string output = Run(port, "1 2");
+
+            Assert.Equal(2, output.Split("Connection refused").Length - 1);
+            Assert.Contains("Strat Array is", output);
+        }
     }
 }
