@@ -74,14 +74,10 @@ namespace DATA_Sender.Tests
         public void SendsNothingWhenPingTimesOut()
         {
             // Port 0 is also the ping's timeout, so the ping cannot answer in time
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-
             string output = Run(0, "1 2");
 
             Assert.Contains("IP Address Not pinging", output);
-            Assert.False(listener.Pending());
-            listener.Stop();
+            Assert.DoesNotContain("Strat Array is", output);
         }
 
         [Fact]
