@@ -35,6 +35,15 @@ namespace DATA_Sender.Tests
             return output.ToString();
         }
 
+        // A listener on a free port of 127.0.0.1, standing in for the device.
+        static TcpListener Listen(out int port)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            return listener;
+        }
+
         // Reads what one connection sends, answers with a reply, and closes.
         static byte[] Answer(TcpListener listener, int count, string reply)
         {
@@ -55,9 +64,7 @@ namespace DATA_Sender.Tests
         [Fact]
         public async Task SendsByteDataThenStartCommand()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            TcpListener listener = Listen(out int port);
             Task<byte[][]> device = Task.Run(() => new[] { Answer(listener, 4, "first reply"), Answer(listener, 11, "second reply") });
 
             string output = Run(port, "170 153  0 5");
@@ -83,10 +90,9 @@ namespace DATA_Sender.Tests
         [Fact]
         public void TokenThatIsNotAByteFailsBeforeConnecting()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
+            TcpListener listener = Listen(out int port);
 
-            Assert.Throws<OverflowException>(() => Run(((IPEndPoint)listener.LocalEndpoint).Port, "1 256"));
+            Assert.Throws<OverflowException>(() => Run(port, "1 256"));
             Assert.False(listener.Pending());
             listener.Stop();
         }
@@ -94,9 +100,7 @@ namespace DATA_Sender.Tests
         [Fact]
         public void RefusedConnectionStillTriesStartCommand()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            TcpListener listener = Listen(out int port);
             listener.Stop();
 
             string output = Run(port, "1 2");
