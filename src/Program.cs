@@ -19,6 +19,7 @@ namespace DATA_Sender
         {
             StreamReader r = new StreamReader("IP_Details.json");
             string json = r.ReadToEnd();
+            r.Close();
             IP_details sh = JsonConvert.DeserializeObject<IP_details>(json);
 
             Ping pingSender = new Ping();
