@@ -13,29 +13,29 @@ namespace DATA_Sender
     class Program
     {
         public static string ip;
-        public static int pot;
+        public static int port;
 
         static void Main(string[] args)
         {
             StreamReader r = new StreamReader("IP_Details.json");
             string json = r.ReadToEnd();
             r.Close();
-            IP_details sh = JsonConvert.DeserializeObject<IP_details>(json);
+            IP_details details = JsonConvert.DeserializeObject<IP_details>(json);
 
             Ping pingSender = new Ping();
 
             // Check if the IP address is connectable
-            PingReply reply = pingSender.Send(sh.IPAddress, sh.Port);
+            PingReply reply = pingSender.Send(details.IPAddress, details.Port);
 
-            ip = sh.IPAddress;
-            pot = sh.Port;
+            ip = details.IPAddress;
+            port = details.Port;
 
             string status = reply.Status.ToString();
 
             // Any status other than Success skips sending entirely, including a timeout.
             if (status == "Success")
             {
-                SendTCP(sh.IPAddress, pot, sh.Byte_data);
+                SendTCP(details.IPAddress, port, details.Byte_data);
             }
             else
             {
@@ -66,11 +66,11 @@ namespace DATA_Sender
 
             Console.WriteLine("IP Address" + IPA + "Port" + PortN.ToString());
 
-            TcpClient test = null;
+            TcpClient tcpclnt = null;
             try
             {
-                test = new TcpClient(IPA, PortN);
-                stream = test.GetStream();
+                tcpclnt = new TcpClient(IPA, PortN);
+                stream = tcpclnt.GetStream();
 
                 Console.WriteLine("Sent");
                 stream.Write(byteString_array, 0, byteString_array.Length);
@@ -98,10 +98,10 @@ namespace DATA_Sender
             {
                 // Close the TcpClient
                 stream?.Close();
-                test?.Close();
+                tcpclnt?.Close();
 
                 // Start command
-                SendTCPstartcommand(ip, pot);
+                SendTCPstartcommand(ip, port);
             }
 
         }
