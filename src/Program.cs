@@ -45,10 +45,9 @@ namespace DATA_Sender
 
         public static void SendTCP(String IPA, int PortN, String data_b)
         {
-            var given_data = data_b;
             // Repeated spaces give empty entries, which are dropped so Convert.ToByte never sees
             // "".
-            var byteStrings = given_data.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+            var byteStrings = data_b.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 
             NetworkStream stream = null;
 
@@ -83,8 +82,6 @@ namespace DATA_Sender
                 // Read the content until  at 256 bytes length
                 Int32 bytes1 = stream.Read(responseBytes1, 0, responseBytes1.Length);
 
-                ArrayList text = new ArrayList();
-
                 // Only the bytes actually read are decoded; a single Read may return part of the
                 // reply, and at most 256 bytes are shown.
                 responseData1 = System.Text.Encoding.ASCII.GetString(responseBytes1, 0, bytes1);
@@ -109,7 +106,7 @@ namespace DATA_Sender
         public static void SendTCPstartcommand(String IPA, int PortN)
         {
             // Sent unchanged on every run; these bytes do not come from the JSON file.
-            var byteArray = new byte[] { 0xAA, 0x99, 0x00, 0x05, 0x47, 0xFF, 0x83, 0xFF, 0xFF, 0x97, 0x60 }.ToArray();
+            var byteArray = new byte[] { 0xAA, 0x99, 0x00, 0x05, 0x47, 0xFF, 0x83, 0xFF, 0xFF, 0x97, 0x60 };
 
             Console.WriteLine("Strat Array is: " + string.Join(" ", byteArray));
 
@@ -130,8 +127,6 @@ namespace DATA_Sender
 
                 // Read the content until  at 256 bytes length
                 Int32 bytes = stream.Read(responseBytes, 0, responseBytes.Length);
-                ArrayList text = new ArrayList();
-
                 responseData = System.Text.Encoding.ASCII.GetString(responseBytes, 0, bytes);
                 Console.WriteLine("Response Data is {0}:", responseData);
             }
