@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net.NetworkInformation; // Importing namespace for pinging
 using System.Net.Sockets;
 using System.Text;
